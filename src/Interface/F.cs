@@ -16,7 +16,7 @@ namespace Exil.Interface
         // --- les nœuds -----------------------------------------------------
 
         /// <summary>Canevas propre, hors du canevas du jeu, gardé d'une scène à l'autre.</summary>
-        public static Canvas Canevas(string nom, int ordre, bool bloqueSouris)
+        public static Canvas Canevas(string nom, int ordre, bool bloqueSouris = false)
         {
             // Kept across scene loads. Garder receives every node built here.
             var go = TenueUnity.Garder(new GameObject("Exil_" + nom), "canevas " + nom);

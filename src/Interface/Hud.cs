@@ -221,7 +221,7 @@ internal static class Hud
             }
             deja.Quantite += qt;
             deja.Dernier = t;
-            F.Texte(deja.Nom, Exil.Jeu.CatalogueJeu.Nom(guid) + "  × " + Exil.Coeur.Textes.Nombre(deja.Quantite));
+            F.Texte(deja.Nom, Exil.Jeu.CatalogueJeu.Nom(guid) + "  × " + Exil.Coeur.Langue.Nombre(deja.Quantite));
         }
 
         // Newest first: index 0 sits at 60 % of the height, each older card 58 lower, which is the

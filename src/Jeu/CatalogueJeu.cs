@@ -36,6 +36,9 @@ internal static class CatalogueJeu
 
     private static readonly List<Case> casesDecouverte = new();
 
+    /// <summary>Le verdict d'un objet absent de ObjetsVerifies.</summary>
+    private const int Inconnu = 0;
+
     public static bool Pret { get; private set; }
     public static bool EnCours => aFaire != null && !Pret;
     public static int Version { get; private set; }
@@ -183,8 +186,8 @@ internal static class CatalogueJeu
 
         // Le verdict ObjetsVerifies est lu avant toute lecture de prefab : un
         // objet déjà classé faux sort sans coût superflu.
-        var verdict = ObjetsVerifies.Verdicts.TryGetValue(guid, out var v) ? v : ObjetsVerifies.Inconnu;
-        if (verdict == ObjetsVerifies.Faux) { exclus++; return; }
+        var verdict = ObjetsVerifies.Verdicts.TryGetValue(guid, out var v) ? v : Inconnu;
+        if (verdict == ObjetsVerifies.Exclu) { exclus++; return; }
 
         var em = Monde.Em;
         var ps = prefabsEnCours ?? (prefabsEnCours = Monde.Systeme<PrefabCollectionSystem>());
@@ -234,7 +237,7 @@ internal static class CatalogueJeu
 
         // An object is shown at once if ObjetsVerifies has a verdict other than unknown, if it was
         // seen before, or if Noyau.Liste already holds it.
-        if (verdict == ObjetsVerifies.Inconnu && !vus.Contains(guid) && !Noyau.Liste.Contient(guid))
+        if (verdict == Inconnu && !vus.Contains(guid) && !Noyau.Liste.Contient(guid))
         {
             // Caché tant qu'il n'est pas apparu dans l'inventaire du personnage.
             caches[guid] = nouveau;
