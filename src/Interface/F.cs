@@ -108,7 +108,7 @@ namespace Exil.Interface
         /// <summary>Une image sur un nœud déjà posé : la pièce existante, le sprite, la teinte.
         /// L'image est découpée en tranches si le sprite a une bordure et qu'on le demande
         /// (<paramref name="tranches"/>).</summary>
-        public static Image Habiller(RectTransform rt, Sprite s, Color c, bool tranches)
+        public static Image Habiller(RectTransform rt, Sprite s, Color c, bool tranches = false)
         {
             var img = rt.gameObject.AddComponent<Image>();
             // Images never catch clicks, so they do not block what lies beneath them.

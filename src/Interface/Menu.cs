@@ -1330,7 +1330,7 @@ internal static class Menu
       F.Montrer(poigneeListe, utile);
       if (utile)
       {
-         var (decalage, hauteur) = defListe.Poignee(pisteListeH, 30f);
+         var (decalage, hauteur) = defListe.Poignee(pisteListeH, 44f);
          F.Position(poigneeListe.rectTransform, pisteListeX, pisteListeY + decalage);
          F.Taille(poigneeListe.rectTransform, 10f, hauteur);
       }
