@@ -11,7 +11,7 @@ public static class Classement
 {
     // Les drapeaux d'ItemCategory dont on se sert.
     private const long Arme = 1, Armure = 2, Joyau = 4, Fleur = 16, Bois = 32, Pierre = 64,
-        EssenceSang = 128, LieAme = 256, Argent = 1024, Sang = 8192, Relique = 16384;
+        EssenceSang = 128, LieAme = 256, Argent = 1024, Savoir = 4096, Sang = 8192, Relique = 16384;
 
     // Les valeurs d'ItemType dont on se sert.
     private const int Empilable = 0, Consommable = 1, Equipable = 2;
@@ -115,7 +115,10 @@ public static class Classement
         if ((categorie & Joyau) != 0) return Categorie.Joyaux;
         if ((categorie & Fleur) != 0) return Categorie.Recoltes;
         if (itemType == Consommable) return Categorie.Consommables;
-        if ((categorie & (Bois | Pierre | Argent | EssenceSang | Sang)) != 0 || itemType == Empilable)
+        if ((categorie & (Bois | Pierre | Argent | EssenceSang | Sang)) != 0)
+            return Categorie.Ressources;
+        // Une pile sans drapeau est un ingrédient ; reliques, objets liés et savoirs vont en Divers.
+        if (itemType == Empilable && (categorie & (LieAme | Savoir | Relique)) == 0)
             return Categorie.Ressources;
         return Categorie.Divers;
     }

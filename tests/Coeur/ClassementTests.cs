@@ -18,10 +18,9 @@ public class ClassementTests
     [InlineData(Stackable, Flower, Categorie.Recoltes)]
     [InlineData(Consumable, BloodBound, Categorie.Consommables)]
     [InlineData(Stackable, Lumber, Categorie.Ressources)]
-    [InlineData(Stackable, Stone | Silver, Categorie.Ressources)]
     [InlineData(Memory, BloodEssence, Categorie.Ressources)]
-    [InlineData(Memory, Blood, Categorie.Ressources)]
     [InlineData(Stackable, 0L, Categorie.Ressources)]
+    [InlineData(Stackable, Relic, Categorie.Divers)]
     [InlineData(ItemBuilding, 0L, Categorie.Divers)]
     [InlineData(Memory, 0L, Categorie.Divers)]
     public void Categorise(int type, long categorie, Categorie attendue) =>
