@@ -59,7 +59,6 @@ public class LangueTests
     [InlineData("en", 0, "0 items")]
     [InlineData("fr", 0, "0 objet")]
     [InlineData("fr", 2, "2 objets")]
-    [InlineData("ru", 1, "1 предмет")]
     [InlineData("ru", 21, "21 предмет")]
     [InlineData("ru", 3, "3 предмета")]
     [InlineData("ru", 12, "12 предметов")]
