@@ -24,13 +24,9 @@ public sealed partial class PartieTests
         Assert.InRange(CatalogueJeu.Objets.Count, 50, 58);
         Assert.DoesNotContain(CatalogueJeu.Objets, o => o.Interne == "Item_Misc_Lanterne" || o.Interne == "Item_Test_Debug");
         Assert.NotNull(CatalogueJeu.Trouver(PerleNoire));
-        var montres = CatalogueJeu.Objets.Count;
-        if (!CatalogueJeu.Objets.Exists(o => o.Guid == PerleNoire))
-        {
-            Hote.Donner(PerleNoire, 1);
-            Partie.Jouer(2);
-            Assert.Equal(montres + 1, CatalogueJeu.Objets.Count);
-        }
+        Assert.DoesNotContain(CatalogueJeu.Objets, o => o.Guid == PerleNoire);
+        Hote.Donner(PerleNoire, 1);
+        Partie.Jouer(2);
         Assert.Contains(CatalogueJeu.Objets, o => o.Guid == PerleNoire);
         Assert.Contains(PerleNoire.ToString(), File.ReadAllText(Path.Combine(partie.Dossier, "Exil", "objets_vus.json")));
     });
