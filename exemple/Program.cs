@@ -58,7 +58,7 @@ while ((ligne = Console.ReadLine()) != null)
             case "presse-papier": GUIUtility.systemCopyBuffer = reste; break;
             case "partir": Hote.QuitterMonde(); break;
             case "revenir": Hote.EntrerMonde(); break;
-            case "quitter": plugin.Unload(); return;
+            case "quitter": Hote.Quitter(); plugin.Unload(); return;
             default: Hote.Appuyer(ligne); break;
         }
     }

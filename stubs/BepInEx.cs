@@ -88,7 +88,6 @@ namespace BepInEx.Logging
         public void LogInfo(object data) => Ecrire("Info", data);
         public void LogWarning(object data) => Ecrire("Warning", data);
         public void LogError(object data) => Ecrire("Error", data);
-        public void LogDebug(object data) => Ecrire("Debug", data);
 
         private void Ecrire(string niveau, object data)
         {

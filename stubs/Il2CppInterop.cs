@@ -1,6 +1,6 @@
 // Stand-in for Il2CppInterop (the bridge between BepInEx's managed code and the game's IL2CPP
 // objects): only the members the plug-in calls. An object's "pointer" is a number handed out at
-// creation; a gc handle is a number too, counted so that a leak shows.
+// creation; a gc handle is a number too.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,22 +50,13 @@ namespace Il2CppInterop.Runtime
     public static class IL2CPP
     {
         private static long dernier;
-        private static readonly HashSet<IntPtr> poignees = new HashSet<IntPtr>();
-
-        /// <summary>Poignées tenues en ce moment (stand-in only).</summary>
-        public static int PoigneesTenues { get { lock (poignees) return poignees.Count; } }
 
         public static IntPtr il2cpp_gchandle_new(IntPtr objet, bool epingle)
         {
-            var p = new IntPtr(Interlocked.Increment(ref dernier));
-            lock (poignees) poignees.Add(p);
-            return p;
+            return new IntPtr(Interlocked.Increment(ref dernier));
         }
 
-        public static void il2cpp_gchandle_free(IntPtr poignee)
-        {
-            lock (poignees) poignees.Remove(poignee);
-        }
+        public static void il2cpp_gchandle_free(IntPtr poignee) { }
     }
 }
 

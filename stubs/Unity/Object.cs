@@ -26,9 +26,6 @@ namespace UnityEngine
         public string name { get; set; } = "";
         public HideFlags hideFlags { get; set; }
 
-        /// <summary>Vrai une fois <see cref="DontDestroyOnLoad"/> appelé (stand-in only).</summary>
-        public bool GardeEntreScenes { get; private set; }
-
         public static void Destroy(Object o)
         {
             if (o is null || o.detruit) return;
@@ -40,7 +37,8 @@ namespace UnityEngine
         /// <summary>Ce que la destruction entraîne (les composants d'un GameObject, OnDestroy…).</summary>
         protected virtual void QuandDetruit() { }
 
-        public static void DontDestroyOnLoad(Object o) { if (!(o is null)) o.GardeEntreScenes = true; }
+        /// <summary>Il n'y a qu'une scène ici : rien à garder d'un chargement à l'autre.</summary>
+        public static void DontDestroyOnLoad(Object o) { }
 
         /// <summary>Les objets vivants du type demandé, dans l'ordre de création.</summary>
         internal static T[] Vivants<T>() where T : Object

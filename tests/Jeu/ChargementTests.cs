@@ -50,11 +50,13 @@ public sealed partial class PartieTests
         var avant = Hote.SonsJoues.Count;
         Ouvrir();                                       // Ouvrir : un événement du jeu
         Clic(675, 752);                                 // la touche du menu : capture
+        Hote.VolumeInterface = 0.5f;                    // le volume de l'interface règle le son fabriqué
         Touche("F6");                                   // Touche : le jeu n'a pas d'événement, le son fabriqué
+        Hote.VolumeInterface = 1f;
         Touche("Escape");
         var joues = Hote.SonsJoues.Skip(avant).ToList();
         Assert.Contains(joues, s => s.StartsWith("jeu "));
-        Assert.Contains(joues, s => s.StartsWith("fabriqué "));
+        Assert.Contains(joues, s => s.StartsWith("fabriqué ") && s.EndsWith("volume 0.425"));
         Reglages.ChangerToucheMenu(Raccourci.Analyser("F3"));
     });
 
