@@ -242,7 +242,7 @@ namespace Exil
             // writes.
             if (!force && (changementListe < 0 || t - changementListe < 0.8)) return;
             try { Liste.Enregistrer(CheminListe); versionEnregistree = Liste.Version; }
-            catch (Exception ex) { versionEnregistree = Liste.Version; Plugin.Log_.LogWarning($"Liste noire non enregistrée : {ex.Message}"); }
+            catch (Exception ex) { changementListe = t; Plugin.Log_.LogWarning($"Liste noire non enregistrée : {ex.Message}"); }
         }
 
         /// <summary>Arrêt (déchargement DLL) : plus rien ne touche le jeu, le jet est désactivé.</summary>

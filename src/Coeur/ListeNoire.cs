@@ -88,8 +88,7 @@ public sealed class ListeNoire
     {
         // Removes the guid if present, otherwise adds it.
         if (Retirer(guid)) return false;
-        Ajouter(guid, nom, interne);
-        return true;
+        return Ajouter(guid, nom, interne);
     }
 
     public void Vider()

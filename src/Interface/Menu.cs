@@ -826,6 +826,7 @@ internal static class Menu
       if (Total(marge, icone, entre) > Dispo) { marge = 7f; icone = 16f; entre = 4f; }
       var avec = Total(marge, icone, entre) <= Dispo;
       var taille = 13f;
+      if (!avec) marge = 5f;
       if (!avec && Total(5f, 0f, 0f) > Dispo) taille = 12f;
 
       var x = 44f;
