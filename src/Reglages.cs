@@ -1,6 +1,7 @@
 using System;
 using BepInEx.Configuration;
 using Exil.Coeur;
+using Exil.Interface;
 using Exil.Jeu;
 
 namespace Exil
@@ -25,7 +26,7 @@ namespace Exil
             // BepInEx limits this to 0–5 s, and the Delai property clamps again.
             delai = cfg.Bind("General", "DelaiSecondes", 0f, new ConfigDescription(
                 "Temps qu'un objet de la liste noire reste dans l'inventaire avant d'être jeté (0 = immédiat). Se règle dans le menu.",
-                new AcceptableValueRange<float>(0f, 5f)));
+                new AcceptableValueRange<float>(0f, Style.DelaiMax)));
             notifications = cfg.Bind("Affichage", "Notifications", true,
                 "Petites notifications à droite de l'écran pour chaque objet jeté.");
             pastille      = cfg.Bind("Affichage", "Pastille", true,
@@ -88,7 +89,7 @@ namespace Exil
         /// <summary>
         /// Both directions clamp: setting 7 stores 5, and a stored -1 reads as 0.
         /// </summary>
-        public static float Delai { get => Math.Clamp(delai.Value, 0f, 5f); set => delai.Value = Math.Clamp(value, 0f, 5f); }
+        public static float Delai { get => Math.Clamp(delai.Value, 0f, Style.DelaiMax); set => delai.Value = Math.Clamp(value, 0f, Style.DelaiMax); }
         /// <summary>Code de langue forcé par la config, ou null pour suivre le jeu.</summary>
         public static string LangueForcee
         {

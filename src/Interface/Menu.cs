@@ -286,8 +286,8 @@ internal static class Menu
       hauteurCanevas = h / echelle;
       // The window is centred in canvas units. The extra 14 moves it slightly down, which leaves
       // room for the header that overhangs 30 units above it.
-      fenX = (largeurCanevas - 1280f) / 2f;
-      fenY = (hauteurCanevas - 850f) / 2f + 14f;
+      fenX = (largeurCanevas - Style.FenL) / 2f;
+      fenY = (hauteurCanevas - Style.FenH) / 2f + 14f;
       F.Position(fenetre, fenX + 640f, fenY + 425f);
    }
 
@@ -377,10 +377,10 @@ internal static class Menu
       }
       // A page scrolls by the view height minus one 106-unit row, so one row stays visible across
       // the jump. The arrow keys scroll by exactly one row.
-      if (Entrees.ToucheAppuyee("PageDown")) defGrille.Molette(-1f, defGrille.Vue - 106f);
-      if (Entrees.ToucheAppuyee("PageUp")) defGrille.Molette(+1f, defGrille.Vue - 106f);
-      if (Entrees.ToucheAppuyee("DownArrow")) defGrille.Molette(-1f, 106f);
-      if (Entrees.ToucheAppuyee("UpArrow")) defGrille.Molette(+1f, 106f);
+      if (Entrees.ToucheAppuyee("PageDown")) defGrille.Molette(-1f, defGrille.Vue - Style.CelluleH);
+      if (Entrees.ToucheAppuyee("PageUp")) defGrille.Molette(+1f, defGrille.Vue - Style.CelluleH);
+      if (Entrees.ToucheAppuyee("DownArrow")) defGrille.Molette(-1f, Style.CelluleH);
+      if (Entrees.ToucheAppuyee("UpArrow")) defGrille.Molette(+1f, Style.CelluleH);
    }
 
    private static void Effacer(bool mot)
@@ -467,8 +467,8 @@ internal static class Menu
          // The wheel over the delay slider steps it by 0.1 s. Over the right-hand list column (x
          // 912, width 328) it scrolls the list. Anywhere else it scrolls the grid by 0.9 of a row.
          if (zone == Zone.Delai) ChangerDelai(Reglages.Delai + (Entrees.Molette > 0 ? 0.1f : -0.1f));
-         else if (Dans(912f, vueListeY, 328f, vueListeH)) defListe.Molette(Entrees.Molette, 72f);
-         else defGrille.Molette(Entrees.Molette, 106f * 0.9f);
+         else if (Dans(Style.DX, vueListeY, Style.DL, vueListeH)) defListe.Molette(Entrees.Molette, 72f);
+         else defGrille.Molette(Entrees.Molette, Style.CelluleH * 0.9f);
       }
       if (glisserGrille)
       {
@@ -509,11 +509,11 @@ internal static class Menu
             glisserDecalage = sourisY - pisteGrilleY - defGrille.Poignee(pisteGrilleH, 44f).Item1; break;
          case Zone.PisteGrille:
             // A click on the track pages toward the click: up if above the handle, down if below.
-            defGrille.Molette(sourisY - pisteGrilleY < defGrille.Poignee(pisteGrilleH, 44f).Item1 ? 1 : -1, defGrille.Vue - 106f); break;
+            defGrille.Molette(sourisY - pisteGrilleY < defGrille.Poignee(pisteGrilleH, 44f).Item1 ? 1 : -1, defGrille.Vue - Style.CelluleH); break;
          case Zone.PoigneeListe: glisserListe = true;
             glisserDecalage = sourisY - pisteListeY - defListe.Poignee(pisteListeH, 44f).Item1; break;
          case Zone.PisteListe:
-            defListe.Molette(sourisY - pisteListeY < defListe.Poignee(pisteListeH, 44f).Item1 ? 1 : -1, defListe.Vue - 48f); break;
+            defListe.Molette(sourisY - pisteListeY < defListe.Poignee(pisteListeH, 44f).Item1 ? 1 : -1, defListe.Vue - Style.LigneH); break;
          case Zone.RetirerListe:
             // The index is rechecked against entrees, because the row was hit-tested against the
             // same list this frame but must stay in range.
@@ -575,15 +575,14 @@ internal static class Menu
    {
       // The slider spans x 966 to 1228 (262 units) for 0 to 5 s. A mouse at 1097 gives 131 / 262 =
       // 0.5, which is 2.5 s.
-      var gauche = 966f;
-      return Math.Clamp((sourisX - gauche) / 262f, 0f, 1f) * 5f;
+      return Math.Clamp((sourisX - Style.CurseurX) / Style.CurseurL, 0f, 1f) * Style.DelaiMax;
    }
 
    private static void ChangerDelai(float v)
    {
       // The value is rounded to tenths and clamped to 0–5 s. Anything under 0.05 after that is
       // stored as exactly 0.
-      v = Math.Clamp((float)Math.Round(v * 10f) / 10f, 0f, 5f);
+      v = Math.Clamp((float)Math.Round(v * 10f) / 10f, 0f, Style.DelaiMax);
       if (v < 0.05f) v = 0f;
       // An unchanged value returns early, so dragging within the same tenth plays no tick sound
       // and writes nothing.
@@ -621,26 +620,26 @@ internal static class Menu
       zone = Zone.Rien; zoneIndex = -1;
       // The top allowance of 30 covers the header that overhangs above the window. Anything
       // farther out is Dehors, and a click there closes.
-      if (sourisY < -30f || sourisY > 850f ||
-          sourisX < 0f || sourisX > 1280f)
+      if (sourisY < Style.EnteteY || sourisY > Style.FenH ||
+          sourisX < 0f || sourisX > Style.FenL)
       { zone = Zone.Dehors; return; }
 
       if (Dans(1210f, 30f, 40f, 40f)) { zone = Zone.Fermer; return; }
       // The clear button lies inside the search field's rectangle, so it must be tested first.
       if (recherche.Length > 0 && Dans(850f, 102f, 34f, 34f))
       { zone = Zone.EffacerRecherche; return; }
-      if (Dans(40f, 96f, 850f, 46f)) { zone = Zone.Recherche; return; }
+      if (Dans(Style.GX, Style.RechercheY, Style.GL, Style.RechercheH)) { zone = Zone.Recherche; return; }
       for (var i = 0; i < ongletsUi.Count; i++)
       {
          var o = ongletsUi[i];
-         if (!Dans(o.X, 154f, o.L, 34f)) continue;
+         if (!Dans(o.X, Style.OngletsY, o.L, Style.OngletsH)) continue;
          zone = Zone.Onglet; zoneIndex = (int)o.Onglet; return;
       }
       if (Dans(vueGrilleX, vueGrilleY, vueGrilleL, vueGrilleH))
       {
          // While the catalogue is not ready the item count is 0, so no tile can be hit. A point
          // inside the grid but between tiles counts as plain window.
-         var i = Grille.Toucher(sourisX - vueGrilleX, sourisY - vueGrilleY, defGrille.Position, celluleL, 106f, 0f, colonnes, CatalogueJeu.Pret ? resultats.Count : 0, 76f, 104f);
+         var i = Grille.Toucher(sourisX - vueGrilleX, sourisY - vueGrilleY, defGrille.Position, celluleL, Style.CelluleH, 0f, colonnes, CatalogueJeu.Pret ? resultats.Count : 0, 76f, 104f);
          if (i >= 0) { zone = Zone.Case; zoneIndex = i; }
          else zone = Zone.Fenetre;
          return;
@@ -666,7 +665,7 @@ internal static class Menu
       {
          // `defListe.Position` est le décalage de visualisation vers la ligne 0. La zone,
          // elle, doit être calculée en repère absolu, comme pour `defGrille.Position`.
-         var i = (int)Math.Floor((sourisY - ly + defListe.Position) / 48f);
+         var i = (int)Math.Floor((sourisY - ly + defListe.Position) / Style.LigneH);
          if (i >= 0 && i < entrees.Count)
          {
             zoneIndex = i;
@@ -681,9 +680,9 @@ internal static class Menu
          if (Dans(928f, OptionY(k), 296f, 22f))
          { zone = Zone.Option; zoneIndex = k; return; }
       if (Dans(978f, 638f, 196f, 36f)) { zone = Zone.ToutRetirer; return; }
-      if (Dans(190f, 722f, 330f, 58f)) { zone = Zone.Interrupteur; return; }
-      if (Dans(600f, 732f, 150f, 40f)) { zone = Zone.Touche; zoneIndex = 0; return; }
-      if (Dans(780f, 732f, 150f, 40f)) { zone = Zone.Touche; zoneIndex = 1; return; }
+      if (Dans(Style.InterX, 722f, Style.InterL, Style.InterH)) { zone = Zone.Interrupteur; return; }
+      if (Dans(Style.Touche1X, 732f, Style.ToucheL, Style.ToucheH)) { zone = Zone.Touche; zoneIndex = 0; return; }
+      if (Dans(Style.Touche2X, 732f, Style.ToucheL, Style.ToucheH)) { zone = Zone.Touche; zoneIndex = 1; return; }
       if (Dans(952f, 728f, 290f, 36f)) { zone = Zone.Delai; return; }
       zone = Zone.Fenetre;
    }
@@ -691,7 +690,7 @@ internal static class Menu
    /// <summary>
    /// Options sit 24 units apart from y 528. The fourth (k = 3) is at 600.
    /// </summary>
-   private static float OptionY(int k) => 528f + k * 24f;
+   private static float OptionY(int k) => 528f + k * Style.OptionH;
 
    private static Sprite S(string alias) => Textures.Jeu(alias);
 
@@ -710,7 +709,7 @@ internal static class Menu
       vignette = F.Habiller(el, Textures.Vignette, new Color(0f, 0f, 0f, 0f));
 
       fenetre = F.Noeud(racine, "fenetre");
-      F.PlacerCentre(fenetre, 960f, 540f, 1280f, 850f);
+      F.PlacerCentre(fenetre, 960f, 540f, Style.FenL, Style.FenH);
       groupe = fenetre.gameObject.AddComponent<CanvasGroup>();
       // The window group never takes raycasts. All hit testing goes through Trouver's coordinates,
       // and only the full-screen veil catches clicks meant for the game.
@@ -730,18 +729,18 @@ internal static class Menu
 
    private static void ConstruireCadre()
    {
-      ombre = F.Img(fenetre, "ombre", Textures.OmbreDouce, -40f, -30f, 1280f + 80f, 850f + 80f, new Color(0f, 0f, 0f, 0.6f), true);
-      F.Img(fenetre, "fond", S("fenetre"), 0f, 0f, 1280f, 850f, Color.white, true);
-      F.Img(fenetre, "entete", S("entete"), 280f, -30f, 720f, 90f, Color.white);
+      ombre = F.Img(fenetre, "ombre", Textures.OmbreDouce, -40f, -30f, Style.FenL + 80f, Style.FenH + 80f, new Color(0f, 0f, 0f, 0.6f), true);
+      F.Img(fenetre, "fond", S("fenetre"), 0f, 0f, Style.FenL, Style.FenH, Color.white, true);
+      F.Img(fenetre, "entete", S("entete"), 280f, Style.EnteteY, Style.EnteteL, Style.EnteteH, Color.white);
 
       titreLueur = F.ImgCentre(fenetre, "titre_lueur", Textures.Halo, 640f, 20f,
          320f, 84f, Style.A(Style.Rouge, 0.25f));
       (titre, titreOmbre) = F.TxtOmbre(fenetre, "titre", "EXIL", Role.Titre, 40f, Style.Texte,
-         TextAlignmentOptions.Center, 0f, -6f, 1280f, 52f, 0.85f);
+         TextAlignmentOptions.Center, 0f, -6f, Style.FenL, 52f, 0.85f);
       titre.characterSpacing = 32f;
       titreOmbre.characterSpacing = 32f;
       sousTitre = F.Txt(fenetre, "sous_titre", "", Role.Texte, 13f, Style.Texte2, TextAlignmentOptions.Center,
-         0f, 59f, 1280f, 22f);
+         0f, 59f, Style.FenL, 22f);
       sousTitre.characterSpacing = 28f;
       fermer = F.ImgCentre(fenetre, "fermer", S("croix"), 1230f,
          50f, 22f, 22f, Style.Acier);
@@ -749,8 +748,8 @@ internal static class Menu
 
    private static void ConstruireRecherche()
    {
-      var x = 40f; var y = 96f;
-      F.Img(fenetre, "champ", S("champ"), x, y, 850f, 46f, Color.white, true);
+      var x = Style.GX; var y = Style.RechercheY;
+      F.Img(fenetre, "champ", S("champ"), x, y, Style.GL, Style.RechercheH, Color.white, true);
       loupe = F.Img(fenetre, "loupe", Textures.Loupe, x + 14f, y + 13f, 20f, 20f, Style.Acier);
       txtIndice = F.Txt(fenetre, "indice", "", Role.Texte, 17f, Style.Texte3, TextAlignmentOptions.Left,
          x + 44f, y + 6f, 566f, 34f);
@@ -759,8 +758,8 @@ internal static class Menu
          x + 44f, y + 6f, 566f, 34f);
       curseur = F.Img(fenetre, "curseur", Textures.Blanc, x + 44f, y + 12f, 2f, 22f, Style.Texte);
       txtCompte = F.Txt(fenetre, "compte", "", Role.Texte, 13f, Style.Texte3, TextAlignmentOptions.Right,
-         x + 850f - 252f, y + 6f, 200f, 34f);
-      effacer = F.ImgCentre(fenetre, "effacer", S("croix"), x + 850f - 23f, y + 23f,
+         x + Style.GL - 252f, y + 6f, 200f, 34f);
+      effacer = F.ImgCentre(fenetre, "effacer", S("croix"), x + Style.GL - 23f, y + 23f,
          13f, 13f, Style.Acier);
    }
 
@@ -787,7 +786,7 @@ internal static class Menu
          var eOnglet = new OngletUi { Onglet = o };
          // Tabs are created at x 0 with placeholder widths. DisposerOnglets places them once their
          // localized text can be measured.
-         eOnglet.Fond = F.Img(fenetre, "onglet_fond_" + o, S("ligne_survol"), 0f, 154f, 10f, 34f, Style.Transparent, true);
+         eOnglet.Fond = F.Img(fenetre, "onglet_fond_" + o, S("ligne_survol"), 0f, Style.OngletsY, 10f, Style.OngletsH, Style.Transparent, true);
          eOnglet.Souligne = F.Img(fenetre, "onglet_trait_" + o, S("separateur_rouge"), 0f, 183f, 10f, 12f, Color.white);
          var icone = IconeOnglet(o);
          if (icone != null)
@@ -797,7 +796,7 @@ internal static class Menu
             eOnglet.Icone.preserveAspect = true;
          }
          eOnglet.Texte = F.Txt(fenetre, "onglet_" + o, "", Role.Texte, 13f, Style.Texte2,
-            TextAlignmentOptions.Left, 0f, 154f, 200f, 34f);
+            TextAlignmentOptions.Left, 0f, Style.OngletsY, 200f, Style.OngletsH);
          ongletsUi.Add(eOnglet);
       }
    }
@@ -838,7 +837,7 @@ internal static class Menu
          // proportion.
          var largeur = largeurs[i] * (taille / 13f) + 2f * marge + (iconeReelle ? icone + entre : 0f);
          o.X = x; o.L = largeur;
-         F.Placer(o.Fond.rectTransform, x, 154f, largeur, 34f);
+         F.Placer(o.Fond.rectTransform, x, Style.OngletsY, largeur, Style.OngletsH);
          F.Placer(o.Souligne.rectTransform, x - 6f, 183f, largeur + 12f, 12f);
          var debut = x + marge;
          if (o.Icone != null)
@@ -848,14 +847,14 @@ internal static class Menu
             if (iconeReelle) debut += icone + entre;
          }
          if (o.Texte.fontSize != taille) o.Texte.fontSize = taille;
-         F.Placer(o.Texte.rectTransform, debut, 154f, largeurs[i] * (taille / 13f) + 4f, 34f);
+         F.Placer(o.Texte.rectTransform, debut, Style.OngletsY, largeurs[i] * (taille / 13f) + 4f, Style.OngletsH);
          x += largeur + Espace;
       }
    }
 
    private static void ConstruireGrille()
    {
-      F.Img(fenetre, "grille_fond", S("panneau"), 40f, 200f, 850f, 488f,
+      F.Img(fenetre, "grille_fond", S("panneau"), Style.GX, Style.GrilleY, Style.GL, Style.GrilleH,
          Style.A(Color.white, 0.55f), true);
 
       vueGrilleX = 50f; vueGrilleY = 206f;
@@ -868,17 +867,17 @@ internal static class Menu
       // The tile pool holds ceil(476 / 106) + 1 = 6 rows of colonnes tiles. The extra row covers
       // the partial rows at the top and bottom while scrolling. Tiles are reused, not created, as
       // the grid scrolls.
-      colonnes = Grille.Colonnes(vueGrilleL, 88f);
+      colonnes = Grille.Colonnes(vueGrilleL, Style.CelluleLMin);
       celluleL = vueGrilleL / colonnes;
-      for (var i = 0; i < (int)Math.Ceiling(vueGrilleH / 106f) + 1; i++)
+      for (var i = 0; i < (int)Math.Ceiling(vueGrilleH / Style.CelluleH) + 1; i++)
          for (var c = 0; c < colonnes; c++)
             tuiles.Add(CreerTuile(i * colonnes + c));
       defGrille.Vue = vueGrilleH;
 
       pisteGrilleX = 866f;
       pisteGrilleY = 210f; pisteGrilleH = 468f;
-      pisteGrille = F.Img(fenetre, "grille_piste", S("barre_defil"), pisteGrilleX, pisteGrilleY, 14f, pisteGrilleH, Style.A(Color.white, 0.9f), true);
-      poigneeGrille = F.Img(fenetre, "grille_poignee", S("poignee"), pisteGrilleX, pisteGrilleY, 14f, 120f, Color.white, true);
+      pisteGrille = F.Img(fenetre, "grille_piste", S("barre_defil"), pisteGrilleX, pisteGrilleY, Style.BarreL, pisteGrilleH, Style.A(Color.white, 0.9f), true);
+      poigneeGrille = F.Img(fenetre, "grille_poignee", S("poignee"), pisteGrilleX, pisteGrilleY, Style.BarreL, 120f, Color.white, true);
 
       messageGrille = F.Txt(fenetre, "grille_message", "", Role.Texte, 16f, Style.Texte2,
          TextAlignmentOptions.Center, 80f, 394f, 770f, 100f);
@@ -888,11 +887,11 @@ internal static class Menu
    private static Tuile CreerTuile(int i)
    {
       var r = F.Noeud(vueGrille, "case" + i);
-      F.PlacerCentre(r, 0f, 0f, 64f, 64f);
+      F.PlacerCentre(r, 0f, 0f, Style.CaseTaille, Style.CaseTaille);
       var t = new Tuile { Racine = r };
       t.Lueur = F.ImgCentre(r, "lueur", S("lueur_ronde"), 32f, 32f, 118f, 118f, Style.Transparent);
-      t.Fond = F.Img(r, "fond", S("case_fond"), 0f, 0f, 64f, 64f, Style.A(Color.white, 0.95f), true);
-      t.Icone = F.ImgCentre(r, "icone", null, 32f, 32f, 52f, 52f, Color.white);
+      t.Fond = F.Img(r, "fond", S("case_fond"), 0f, 0f, Style.CaseTaille, Style.CaseTaille, Style.A(Color.white, 0.95f), true);
+      t.Icone = F.ImgCentre(r, "icone", null, 32f, 32f, Style.IconeTaille, Style.IconeTaille, Color.white);
       t.Icone.preserveAspect = true;
       t.Cadre = F.ImgCentre(r, "cadre", S("case_cadre"), 32f, 32f, 68f, 68f, Color.white);
       t.Cadenas = F.Img(r, "cadenas", S("cadenas"), 46f, 46f, 15f, 15f, Style.Orange);
@@ -901,7 +900,7 @@ internal static class Menu
       t.PastilleCroix = F.ImgCentre(r, "pastille_croix", S("croix"), 58f, 6f, 9f, 9f, Style.C(255, 240, 235, 1f));
       // The name label spans the whole cell width beneath the 64-unit tile, so it starts "marge"
       // to the left of the tile.
-      var marge = (celluleL - 64f) / 2f;
+      var marge = (celluleL - Style.CaseTaille) / 2f;
       t.Nom = F.Txt(r, "nom", "", Role.Texte, 11f, Style.TexteCase, TextAlignmentOptions.Top,
          -marge + 3f, 70f, celluleL - 6f, 30f);
       t.Nom.enableWordWrapping = true;
@@ -913,33 +912,33 @@ internal static class Menu
 
    private static void ConstruireListe()
    {
-      const float X = 912f;
-      const float Y = 96f;
-      F.Img(fenetre, "liste_fond", S("panneau"), X, Y, 328f, 592f, Color.white, true);
+      const float X = Style.DX;
+      const float Y = Style.DY;
+      F.Img(fenetre, "liste_fond", S("panneau"), X, Y, Style.DL, Style.DH, Color.white, true);
       (titreListe, titreListeOmbre) = F.TxtOmbre(fenetre, "liste_titre", "", Role.Titre, 24f, Style.Texte,
          TextAlignmentOptions.Center, X + 70f, Y + 12f, 188f, 36f, 0.85f);
       titreListe.characterSpacing = 12f;
       titreListeOmbre.characterSpacing = 12f;
       F.ImgCentre(fenetre, "liste_orn_g", S("ornement"), X + 16f + 35f, Y + 31f, 70f, 6f, Style.A(Color.white, 0.9f)).rectTransform.localScale = new Vector3(-1f, 1f, 1f);
-      F.ImgCentre(fenetre, "liste_orn_d", S("ornement"), X + 328f - 16f - 35f, Y + 31f, 70f, 6f, Style.A(Color.white, 0.9f));
+      F.ImgCentre(fenetre, "liste_orn_d", S("ornement"), X + Style.DL - 16f - 35f, Y + 31f, 70f, 6f, Style.A(Color.white, 0.9f));
       compteListe = F.Txt(fenetre, "liste_compte", "", Role.Texte, 12f, Style.Texte2, TextAlignmentOptions.Center,
          X + 8f, Y + 46f, 312f, 18f);
       F.Img(fenetre, "liste_sep", S("separateur_rouge"), X + 20f, Y + 64f, 288f, 12f, Color.white);
 
       // La liste noire suit indépendamment sa propre vitesse de défilement.
-      vueListeX = X + 12f; vueListeY = Y + 84f;
+      vueListeX = X + 12f; vueListeY = Y + Style.ListeY;
       vueListeL = 290f; vueListeH = 340f;
       vueListe = F.Noeud(fenetre, "liste_vue");
       F.Placer(vueListe, vueListeX, vueListeY, vueListeL, vueListeH);
       vueListe.gameObject.AddComponent<RectMask2D>().softness = new Vector2Int(0, 12);
       {
          // Same pool rule as the grid: ceil(340 / 48) + 1 = 9 reusable lines.
-         var n = (int)Math.Ceiling(vueListeH / 48f) + 1;
+         var n = (int)Math.Ceiling(vueListeH / Style.LigneH) + 1;
          for (var i = 0; i < n; i++) lignes.Add(CreerLigne(i));
       }
       defListe.Vue = vueListeH;
 
-      pisteListeX = X + 328f - 22f;
+      pisteListeX = X + Style.DL - 22f;
       pisteListeY = vueListeY + 4f; pisteListeH = vueListeH - 8f;
       pisteListe = F.Img(fenetre, "liste_piste", S("barre_defil"), pisteListeX, pisteListeY, 10f, pisteListeH, Style.A(Color.white, 0.9f), true);
       poigneeListe = F.Img(fenetre, "liste_poignee", S("poignee"), pisteListeX, pisteListeY, 10f, 80f, Color.white, true);
@@ -963,7 +962,7 @@ internal static class Menu
       {
          // This places the button at x 978, y 638, the same rectangle Trouver tests for "remove
          // all".
-         var x = X + 66f; var y = Y + 592f - 50f;
+         var x = X + 66f; var y = Y + Style.DH - 50f;
          viderLueur = F.Img(fenetre, "vider_lueur", S("lueur"), x - 14f, y - 14f, 196f + 28f, 36f + 28f, Style.Transparent, true);
          viderFond = F.Img(fenetre, "vider_fond", S("bouton"), x, y, 196f, 36f, Color.white, true);
          viderTexte = F.Txt(fenetre, "vider_texte", "", Role.Texte, 14f, Style.TexteCase, TextAlignmentOptions.Center,
@@ -974,7 +973,7 @@ internal static class Menu
    private static LigneUi CreerLigne(int i)
    {
       var r = F.Noeud(vueListe, "ligne" + i);
-      F.Placer(r, 0f, 0f, vueListeL, 48f);
+      F.Placer(r, 0f, 0f, vueListeL, Style.LigneH);
       var l = new LigneUi { Racine = r };
       l.Survol = F.Img(r, "survol", S("ligne_survol"), 0f, 2f, vueListeL, 44f, Style.Transparent, true);
       l.Fond = F.Img(r, "fond", S("case_fond"), 8f, 6f, 36f, 36f, Color.white, true);
@@ -989,12 +988,12 @@ internal static class Menu
 
    private static void ConstruirePied()
    {
-      const float Y = 712f;
-      const float X = 190f;
+      const float Y = Style.PiedY;
+      const float X = Style.InterX;
       var y = Y + 10f;
-      interLueur = F.Img(fenetre, "inter_lueur", S("lueur"), X - 22f, y - 22f, 330f + 44f, 58f + 44f, Style.Transparent, true);
-      interFond = F.Img(fenetre, "inter_fond", S("bouton"), X, y, 330f, 58f, Color.white, true);
-      interIcone = F.ImgCentre(fenetre, "inter_icone", S("jeter"), X + 30f, y + 58f / 2f, 20f, 23f, Style.Acier);
+      interLueur = F.Img(fenetre, "inter_lueur", S("lueur"), X - 22f, y - 22f, Style.InterL + 44f, Style.InterH + 44f, Style.Transparent, true);
+      interFond = F.Img(fenetre, "inter_fond", S("bouton"), X, y, Style.InterL, Style.InterH, Color.white, true);
+      interIcone = F.ImgCentre(fenetre, "inter_icone", S("jeter"), X + 30f, y + Style.InterH / 2f, 20f, 23f, Style.Acier);
       interTitre = F.Txt(fenetre, "inter_titre", "", Role.Gras, 16f, Style.Texte, TextAlignmentOptions.Left,
          X + 54f, y + 8f, 266f, 22f);
       interTitre.characterSpacing = 6f;
@@ -1005,23 +1004,23 @@ internal static class Menu
       {
          // The buttons sit at x 600 and 780, y 732, 150 × 40, matching the two Touche rectangles
          // in Trouver.
-         var x = k == 0 ? 600f : 780f;
+         var x = k == 0 ? Style.Touche1X : Style.Touche2X;
          var t = touchesUi[k];
          t.Libelle = F.Txt(fenetre, "touche_libelle" + k, "", Role.Texte, 12f, Style.Texte2, TextAlignmentOptions.Center,
             x - 30f, Y, 210f, 18f);
          t.Lueur = F.Img(fenetre, "touche_lueur" + k, S("lueur"), x - 16f, Y + 20f - 16f,
-            150f + 32f, 40f + 32f, Style.Transparent, true);
-         t.Fond = F.Img(fenetre, "touche_fond" + k, S("bouton"), x, Y + 20f, 150f, 40f, Color.white, true);
+            Style.ToucheL + 32f, Style.ToucheH + 32f, Style.Transparent, true);
+         t.Fond = F.Img(fenetre, "touche_fond" + k, S("bouton"), x, Y + 20f, Style.ToucheL, Style.ToucheH, Color.white, true);
          t.Valeur = F.Txt(fenetre, "touche_valeur" + k, "", Role.Gras, 17f, Style.Texte, TextAlignmentOptions.Center,
-            x + 4f, Y + 20f, 142f, 40f);
+            x + 4f, Y + 20f, 142f, Style.ToucheH);
          t.Aide = F.Txt(fenetre, "touche_aide" + k, "", Role.Texte, 11f, Style.Texte3, TextAlignmentOptions.Top,
             x - 40f, Y + 64f, 230f, 32f);
          t.Aide.enableWordWrapping = true;
       }
 
-      // These values must match DelaiDepuisSouris and MajPied, which use the same 966 and 262.
-      const float DelaiX = 966f;
-      const float DelaiL = 262f;
+      // The same 966 and 262 as DelaiDepuisSouris and MajPied, from Style.
+      const float DelaiX = Style.CurseurX;
+      const float DelaiL = Style.CurseurL;
       delaiLibelle = F.Txt(fenetre, "delai_libelle", "", Role.Texte, 12f, Style.Texte2, TextAlignmentOptions.Left,
          DelaiX, Y, DelaiL - 70f, 18f);
       delaiValeur = F.Txt(fenetre, "delai_valeur", "", Role.Gras, 13f, Style.Texte, TextAlignmentOptions.Right,
@@ -1082,7 +1081,7 @@ internal static class Menu
       Filtre.Appliquer(CatalogueJeu.Objets, recherche, onglet, Noyau.Liste.Contient, resultats);
       // Content height is rows × 106 plus 8 of padding. 25 results in 9 columns make 3 rows, so
       // 326.
-      defGrille.Contenu = Grille.Lignes(resultats.Count, colonnes) * 106f + 8f;
+      defGrille.Contenu = Grille.Lignes(resultats.Count, colonnes) * Style.CelluleH + 8f;
       defGrille.Vue = vueGrilleH;
       // A changed search jumps to the top. Any other change keeps the current target, re-clamped
       // to the new content height.
@@ -1171,7 +1170,7 @@ internal static class Menu
 
       var total = CatalogueJeu.Pret ? resultats.Count : 0;
       var nbLignes = Grille.Lignes(total, colonnes);
-      var (ligne, derniere) = Grille.LignesVisibles(defGrille.Position, vueGrilleH, 106f, 0f, nbLignes);
+      var (ligne, derniere) = Grille.LignesVisibles(defGrille.Position, vueGrilleH, Style.CelluleH, 0f, nbLignes);
       for (var k = 0; k < tuiles.Count; k++)
       {
          var tuile = tuiles[k];
@@ -1186,7 +1185,7 @@ internal static class Menu
          var centreX = colonne * celluleL + celluleL / 2f;
          // Tile centres sit at row × 106, plus 6 of top padding, plus 32 (half a tile), minus the
          // scroll.
-         var y = ligneReelle * 106f + 6f + 32f - defGrille.Position;
+         var y = ligneReelle * Style.CelluleH + 6f + 32f - defGrille.Position;
          F.Position(tuile.Racine, centreX, y);
          // The sprite, name and padlock are rewritten only when the tile's GUID changes, not every
          // frame.
@@ -1247,7 +1246,7 @@ internal static class Menu
       {
          var (decalage, hauteur) = defGrille.Poignee(pisteGrilleH, 44f);
          F.Position(poigneeGrille.rectTransform, pisteGrilleX, pisteGrilleY + decalage);
-         F.Taille(poigneeGrille.rectTransform, 14f, hauteur);
+         F.Taille(poigneeGrille.rectTransform, Style.BarreL, hauteur);
          var glisse = zone == Zone.PoigneeGrille || glisserGrille;
          F.Couleur(poigneeGrille, glisse ? Style.C(200, 225, 255, 1f) : Color.white);
       }
@@ -1260,7 +1259,7 @@ internal static class Menu
       var v = Noyau.Liste.Version * 1000 + CatalogueJeu.Version % 1000;
       // Rebuilds the ordered entries and the content height (rows × 48 + 4), keeps the scroll
       // target, and unbinds every line so icons refresh.
-      if (versionListe != v) { versionListe = v; entrees = Noyau.Liste.Ordonnees(); defListe.Contenu = entrees.Count * 48f + 4f; defListe.Aller(defListe.Cible, false); foreach (var l in lignes) l.Guid = int.MinValue; }
+      if (versionListe != v) { versionListe = v; entrees = Noyau.Liste.Ordonnees(); defListe.Contenu = entrees.Count * Style.LigneH + 4f; defListe.Aller(defListe.Cible, false); foreach (var l in lignes) l.Guid = int.MinValue; }
       defListe.Vue = vueListeH;
       defListe.Avancer(dt);
 
@@ -1271,7 +1270,7 @@ internal static class Menu
 
       // Lines are recycled from the first row at least partly visible. Each is placed at its
       // absolute row offset minus the scroll.
-      var premiere = Math.Max(0, (int)Math.Floor(defListe.Position / 48f));
+      var premiere = Math.Max(0, (int)Math.Floor(defListe.Position / Style.LigneH));
       for (var k = 0; k < lignes.Count; k++)
       {
          var l = lignes[k];
@@ -1279,7 +1278,7 @@ internal static class Menu
          if (i >= entrees.Count) { F.Montrer(l.Racine, false); continue; }
          F.Montrer(l.Racine, true);
          var e = entrees[i];
-         F.Position(l.Racine, 0f, i * 48f - defListe.Position);
+         F.Position(l.Racine, 0f, i * Style.LigneH - defListe.Position);
          if (l.Guid != e.Guid)
          {
             l.Guid = e.Guid;
@@ -1410,10 +1409,10 @@ internal static class Menu
          F.Couleur(t2.Libelle, survoleT || cap ? Style.Texte : Style.Texte2);
       }
 
-      const float DelaiX = 966f;
+      const float DelaiX = Style.CurseurX;
       // The handle moves along the same 262 units. A delay of 2.5 s puts it at 966 + 131 = 1097.
-      var prop = Math.Clamp(Reglages.Delai / 5f, 0f, 1f);
-      var amorPosition = DelaiX + prop * 262f;
+      var prop = Math.Clamp(Reglages.Delai / Style.DelaiMax, 0f, 1f);
+      var amorPosition = DelaiX + prop * Style.CurseurL;
       F.Texte(delaiValeur, Textes.Delai(Reglages.Delai));
       F.Couleur(delaiValeur, Reglages.Delai <= 0.001f ? Style.C(255, 120, 110, 1f) : Style.Texte);
       var surD = zone == Zone.Delai || glisserDelai;
