@@ -154,9 +154,9 @@ namespace Exil.Coeur
             // Touches de fonction telles quelles : "F1"-"F24"
             if (touche.Length >= 2 && (touche[0] == 'F' || touche[0] == 'f'))
             {
-                bool monCh = true;
-                for (int i = 1; i < touche.Length; i++) if (!char.IsDigit(touche[i])) { monCh = false; break; }
-                if (monCh) return "F" + touche[1..];
+                bool queChiffres = true;
+                for (int i = 1; i < touche.Length; i++) if (!char.IsDigit(touche[i])) { queChiffres = false; break; }
+                if (queChiffres) return "F" + touche[1..];
             }
 
             string legende = nomLocal?.Invoke(touche);

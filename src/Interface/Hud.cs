@@ -214,9 +214,9 @@ internal static class Hud
                 place.Guid = guid;
                 place.Quantite = 0;
                 place.Debut = t;
-                var icoTrouee = Exil.Jeu.CatalogueJeu.Icone(guid);
-                if (place.Icone != null) place.Icone.sprite = icoTrouee;
-                F.Montrer(place.Icone, icoTrouee != null);
+                var icone = Exil.Jeu.CatalogueJeu.Icone(guid);
+                if (place.Icone != null) place.Icone.sprite = icone;
+                F.Montrer(place.Icone, icone != null);
                 deja = place;
             }
             deja.Quantite += qt;

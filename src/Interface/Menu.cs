@@ -428,8 +428,8 @@ internal static class Menu
       var candidate = new Raccourci(nom, Entrees.Ctrl, Entrees.Maj, Entrees.Alt);
       // Capture 0 sets the menu key, so the candidate is compared with the on/off key, and the
       // reverse for 1. This keeps the two hotkeys from ever being identical.
-      var meme = capture == 0 ? Reglages.ToucheActiver : Reglages.ToucheMenu;
-      if (candidate.MemeQue(meme))
+      var autre = capture == 0 ? Reglages.ToucheActiver : Reglages.ToucheMenu;
+      if (candidate.MemeQue(autre))
       {
          captureMessage = Langue.T("touche_prise", Langue.T(capture == 0 ? "touche_activer" : "touche_menu"));
          captureMessageFin = t + 2.2;
@@ -816,23 +816,23 @@ internal static class Menu
       // icon-less tabs with margins of 5 overflow, the text shrinks to 12 pt.
       const float Dispo = 842f;
       const float Espace = 4f;
-      var avecIcone = ongletsUi.Count(o => o.Icone != null);
+      var nbAvecIcone = ongletsUi.Count(o => o.Icone != null);
       float Total(float marge, float icone, float entre)
       {
-         return largeurs.Sum() + ongletsUi.Count * 2f * marge + avecIcone * (icone + entre) + (ongletsUi.Count - 1) * Espace;
+         return largeurs.Sum() + ongletsUi.Count * 2f * marge + nbAvecIcone * (icone + entre) + (ongletsUi.Count - 1) * Espace;
       }
       var marge = 10f; var icone = 18f; var entre = 6f;
       if (Total(marge, icone, entre) > Dispo) { marge = 7f; icone = 16f; entre = 4f; }
-      var avec = Total(marge, icone, entre) <= Dispo;
+      var avecIcones = Total(marge, icone, entre) <= Dispo;
       var taille = 13f;
-      if (!avec) marge = 5f;
-      if (!avec && Total(5f, 0f, 0f) > Dispo) taille = 12f;
+      if (!avecIcones) marge = 5f;
+      if (!avecIcones && Total(5f, 0f, 0f) > Dispo) taille = 12f;
 
       var x = 44f;
       for (var i = 0; i < ongletsUi.Count; i++)
       {
          var o = ongletsUi[i];
-         var iconeReelle = avec && o.Icone != null;
+         var iconeReelle = avecIcones && o.Icone != null;
          // Measured widths are scaled by taille / 13, so a 12 pt fallback shrinks each tab in
          // proportion.
          var largeur = largeurs[i] * (taille / 13f) + 2f * marge + (iconeReelle ? icone + entre : 0f);
@@ -1099,9 +1099,9 @@ internal static class Menu
       var actif = Reglages.Actif;
       var p = Anim.Pouls(t, 4.0);
       F.Couleur(titreLueur, actif ? Style.A(Style.Rouge, 0.26f + 0.12f * p) : Style.A(Style.C(120, 130, 150, 1f), 0.10f + 0.04f * p));
-      var c = zone == Zone.Fermer;
-      F.Couleur(fermer, c ? Style.RougeVif : Style.Acier);
-      F.Echelle(fermer.rectTransform, c ? 1.12f : 1f);
+      var survole = zone == Zone.Fermer;
+      F.Couleur(fermer, survole ? Style.RougeVif : Style.Acier);
+      F.Echelle(fermer.rectTransform, survole ? 1.12f : 1f);
    }
 
    private static void MajRecherche(double t)
@@ -1170,7 +1170,7 @@ internal static class Menu
 
       var total = CatalogueJeu.Pret ? resultats.Count : 0;
       var nbLignes = Grille.Lignes(total, colonnes);
-      var (ligne, derniere) = Grille.LignesVisibles(defGrille.Position, vueGrilleH, Style.CelluleH, 0f, nbLignes);
+      var (ligne, nbVisibles) = Grille.LignesVisibles(defGrille.Position, vueGrilleH, Style.CelluleH, 0f, nbLignes);
       for (var k = 0; k < tuiles.Count; k++)
       {
          var tuile = tuiles[k];
@@ -1179,7 +1179,7 @@ internal static class Menu
          var ligneReelle = ligne + k / colonnes;
          var colonne = k % colonnes;
          var i = ligneReelle * colonnes + colonne;
-         if (k / colonnes >= derniere || i >= total) { F.Montrer(tuile.Racine, false); continue; }
+         if (k / colonnes >= nbVisibles || i >= total) { F.Montrer(tuile.Racine, false); continue; }
          F.Montrer(tuile.Racine, true);
          var o = resultats[i];
          var centreX = colonne * celluleL + celluleL / 2f;
@@ -1387,9 +1387,9 @@ internal static class Menu
             F.Texte(t2.Valeur, Langue.T("appuie_touche"));
             if (t2.Valeur != null && t2.Valeur.fontSize != 12f) t2.Valeur.fontSize = 12f;
             F.Couleur(t2.Valeur, Style.C(255, 236, 230, 1f));
-            var msg = captureMessage.Length > 0 && t < captureMessageFin;
-            F.Texte(t2.Aide, msg ? captureMessage : Langue.T("annuler_capture"));
-            F.Couleur(t2.Aide, msg ? Style.Orange : Style.Texte2);
+            var avecMessage = captureMessage.Length > 0 && t < captureMessageFin;
+            F.Texte(t2.Aide, avecMessage ? captureMessage : Langue.T("annuler_capture"));
+            F.Couleur(t2.Aide, avecMessage ? Style.Orange : Style.Texte2);
             F.Couleur(t2.Lueur, Style.A(Style.C(230, 40, 40, 1f), 0.3f + 0.35f * Anim.Pouls(t, 1.1)));
          }
          else
@@ -1412,19 +1412,19 @@ internal static class Menu
       const float DelaiX = Style.CurseurX;
       // The handle moves along the same 262 units. A delay of 2.5 s puts it at 966 + 131 = 1097.
       var prop = Math.Clamp(Reglages.Delai / Style.DelaiMax, 0f, 1f);
-      var amorPosition = DelaiX + prop * Style.CurseurL;
+      var poigneeX = DelaiX + prop * Style.CurseurL;
       F.Texte(delaiValeur, Textes.Delai(Reglages.Delai));
       F.Couleur(delaiValeur, Reglages.Delai <= 0.001f ? Style.C(255, 120, 110, 1f) : Style.Texte);
-      var surD = zone == Zone.Delai || glisserDelai;
-      F.Couleur(delaiLibelle, surD ? Style.Texte : Style.Texte2);
-      F.Taille(delaiRempli.rectTransform, Math.Max(0.1f, amorPosition - DelaiX), 10f);
+      var surDelai = zone == Zone.Delai || glisserDelai;
+      F.Couleur(delaiLibelle, surDelai ? Style.Texte : Style.Texte2);
+      F.Taille(delaiRempli.rectTransform, Math.Max(0.1f, poigneeX - DelaiX), 10f);
       // A fill shorter than 4 units is hidden instead of drawn as a sliver under the handle.
-      F.Montrer(delaiRempli, amorPosition - DelaiX > 4f);
+      F.Montrer(delaiRempli, poigneeX - DelaiX > 4f);
       // 746 is the slider row's y (712) plus 34, the handle's centre line.
-      F.Position(delaiPoignee.rectTransform, amorPosition, 746f);
-      var spritePoignee = S(surD ? "curseur_poignee_survol" : "curseur_poignee");
+      F.Position(delaiPoignee.rectTransform, poigneeX, 746f);
+      var spritePoignee = S(surDelai ? "curseur_poignee_survol" : "curseur_poignee");
       if (delaiPoignee != null && delaiPoignee.sprite != spritePoignee) delaiPoignee.sprite = spritePoignee;
-      F.Echelle(delaiPoignee.rectTransform, glisserDelai ? 1.15f : (surD ? 1.08f : 1f));
+      F.Echelle(delaiPoignee.rectTransform, glisserDelai ? 1.15f : (surDelai ? 1.08f : 1f));
    }
 
    /// <summary>Bulle d'aide, ancrée près de la souris.</summary>

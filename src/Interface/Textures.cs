@@ -109,14 +109,14 @@ internal static partial class Textures
         try
         {
             // This holds the count before the attempt, to report how many pieces came back.
-            var apres = manquantes.Count;
+            var avant = manquantes.Count;
             // essais was already incremented, so the name-only pass runs on attempts 2 and 3, the
             // first load being attempt 1.
             var nb = Chercher(manquantes.ToList(), essais <= 3);
             Installer(nb);
-            if (manquantes.Count < apres)
+            if (manquantes.Count < avant)
                 Plugin.Log_.LogInfo(
-                    $"Textures du jeu : {apres - manquantes.Count} retrouvée(s) en mémoire, {manquantes.Count} encore en dessin de secours.");
+                    $"Textures du jeu : {avant - manquantes.Count} retrouvée(s) en mémoire, {manquantes.Count} encore en dessin de secours.");
         }
         catch (Exception e) { Plugin.Log_.LogWarning("Textures du jeu : nouvel essai impossible (" + e.Message + ")."); }
     }
@@ -192,25 +192,25 @@ internal static partial class Textures
         // low 32, so 286x241 gives (286 << 32) | 241. The uint cast keeps the height from
         // sign-extending over the width bits.
         var tailles = new HashSet<long>(voulues.Select(f => ((long)f.TexL << 32) | (uint)f.TexH));
-        var nom = new HashSet<string>();            // un seul dessin par morceau
+        var aliasTrouves = new HashSet<string>();   // un seul dessin par morceau
         var vues = Resources.FindObjectsOfTypeAll<Texture2D>();
         var nb = vues.Length;
-        // The scan stops as soon as every wanted fiche has a texture. nom holds the aliases
-        // matched so far, across both passes.
-        for (var i = 0; i < nb && nom.Count < voulues.Count; i++)
+        // The scan stops as soon as every wanted fiche has a texture. aliasTrouves holds the
+        // aliases matched so far, across both passes.
+        for (var i = 0; i < nb && aliasTrouves.Count < voulues.Count; i++)
         {
             var t = vues[i];
             if (t == null || !tailles.Contains(((long)t.width << 32) | (uint)t.height)) continue;
             if (t.name is { } cherche && parIndex.TryGetValue(cherche, out var nomFiches))
                 foreach (var f in nomFiches)
-                    if (f.TexL == t.width && f.TexH == t.height && nom.Add(f.Alias))
+                    if (f.TexL == t.width && f.TexH == t.height && aliasTrouves.Add(f.Alias))
                         trouvees.Add((f, t));
         }
 
         // Second passage, facultatif : par nom, quelle que soit la taille ;
         // la fiche est alors mise à l'échelle de la texture trouvée.
-        if (parNom && nom.Count < voulues.Count)
-            for (var i = 0; i < nb && nom.Count < voulues.Count; i++)
+        if (parNom && aliasTrouves.Count < voulues.Count)
+            for (var i = 0; i < nb && aliasTrouves.Count < voulues.Count; i++)
             {
                 var t = vues[i];
                 // There is no size filter here. A fiche still unmatched at this point had no
@@ -219,7 +219,7 @@ internal static partial class Textures
                 if (t == null || t.name is not { } cherche || !parIndex.TryGetValue(cherche, out var nomFiches))
                     continue;
                 foreach (var f in nomFiches)
-                    if (nom.Add(f.Alias))
+                    if (aliasTrouves.Add(f.Alias))
                     {
                         trouvees.Add((AEchelle(f, t.width, t.height), t));
                         Plugin.Log_.LogInfo(
@@ -376,7 +376,7 @@ internal static partial class Textures
     /// </summary>
     private static (Pixels Pixels, Vector4 Bords) Secours(Fiche f)
     {
-        static Dessins.Rgba C(byte r, byte g, byte h, byte a) => new(r, g, h, a);
+        static Dessins.Rgba C(byte r, byte g, byte b, byte a) => new(r, g, b, a);
 
         var bords = new Vector4(f.BordG, f.BordB, f.BordD, f.BordH);
         var clair = C(122, 114, 102, 255);
