@@ -6,11 +6,11 @@ using UnityEngine;
 namespace Exil
 {
     /// <summary>Version du mod + petit pont entre la couche Il2Cpp (BepInEx) et le reste du code.</summary>
-    [BepInPlugin("teldevo.exil", "Exil", "1.0.0")]
+    [BepInPlugin(Guid, Nom, Version)]
     public sealed class Plugin : BasePlugin
     {
         /// <summary>
-        /// These must match the values in the BepInPlugin attribute.
+        /// The values of the BepInPlugin attribute.
         /// </summary>
         public const string Guid = "teldevo.exil";
         public const string Nom = "Exil";

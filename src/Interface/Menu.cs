@@ -309,7 +309,7 @@ internal static class Menu
       var ecranX = Entrees.Souris.x / echelle;
       // Unity's mouse y grows upward. It is flipped here to match the top-down offsets used for
       // the whole layout.
-      var ecranY = (UnityEngine.Screen.height - Entrees.Souris.y) / echelle;
+      var ecranY = (Screen.height - Entrees.Souris.y) / echelle;
       sourisX = ecranX - fenX;
       sourisY = ecranY - fenY;
    }
@@ -506,14 +506,14 @@ internal static class Menu
          case Zone.Onglet: ChoisirOnglet((Onglet)zoneIndex); break;
          case Zone.Case: CliquerCase(zoneIndex, t); break;
          case Zone.PoigneeGrille: glisserGrille = true;
-            glisserDecalage = sourisY - pisteGrilleY - defGrille.Poignee(pisteGrilleH, 44f).Item1; break;
+            glisserDecalage = sourisY - pisteGrilleY - defGrille.Poignee(pisteGrilleH, 44f).Decalage; break;
          case Zone.PisteGrille:
             // A click on the track pages toward the click: up if above the handle, down if below.
-            defGrille.Molette(sourisY - pisteGrilleY < defGrille.Poignee(pisteGrilleH, 44f).Item1 ? 1 : -1, defGrille.Vue - Style.CelluleH); break;
+            defGrille.Molette(sourisY - pisteGrilleY < defGrille.Poignee(pisteGrilleH, 44f).Decalage ? 1 : -1, defGrille.Vue - Style.CelluleH); break;
          case Zone.PoigneeListe: glisserListe = true;
-            glisserDecalage = sourisY - pisteListeY - defListe.Poignee(pisteListeH, 44f).Item1; break;
+            glisserDecalage = sourisY - pisteListeY - defListe.Poignee(pisteListeH, 44f).Decalage; break;
          case Zone.PisteListe:
-            defListe.Molette(sourisY - pisteListeY < defListe.Poignee(pisteListeH, 44f).Item1 ? 1 : -1, defListe.Vue - Style.LigneH); break;
+            defListe.Molette(sourisY - pisteListeY < defListe.Poignee(pisteListeH, 44f).Decalage ? 1 : -1, defListe.Vue - Style.LigneH); break;
          case Zone.RetirerListe:
             // The index is rechecked against entrees, because the row was hit-tested against the
             // same list this frame but must stay in range.
@@ -654,23 +654,22 @@ internal static class Menu
       }
       // The list track slightly overlaps the right edge of the list view, and is tested first so
       // it wins there.
-      var lx = vueListeX; var ly = vueListeY; var ll = vueListeL; var lh = vueListeH;
       if (defListe.Utile && Dans(pisteListeX - 6f, pisteListeY, 18f, pisteListeH))
       {
          var (decalage, haut) = defListe.Poignee(pisteListeH, 44f);
          zone = sourisY - pisteListeY >= decalage && sourisY - pisteListeY < decalage + haut ? Zone.PoigneeListe : Zone.PisteListe;
          return;
       }
-      if (Dans(lx, ly, ll, lh))
+      if (Dans(vueListeX, vueListeY, vueListeL, vueListeH))
       {
          // `defListe.Position` est le décalage de visualisation vers la ligne 0. La zone,
          // elle, doit être calculée en repère absolu, comme pour `defGrille.Position`.
-         var i = (int)Math.Floor((sourisY - ly + defListe.Position) / Style.LigneH);
+         var i = (int)Math.Floor((sourisY - vueListeY + defListe.Position) / Style.LigneH);
          if (i >= 0 && i < entrees.Count)
          {
             zoneIndex = i;
             // The right-most 44 units of a row are its remove cross.
-            zone = sourisX >= lx + ll - 44f ? Zone.RetirerListe : Zone.Liste;
+            zone = sourisX >= vueListeX + vueListeL - 44f ? Zone.RetirerListe : Zone.Liste;
             return;
          }
          // Empty space below the last row counts as plain window.

@@ -134,8 +134,7 @@ namespace Exil.Interface
                 TMPro.TMP_FontAsset nocturne = Nommee("BORUTTA GROUP - Nocturne Serif Regular SDF", toutes) ?? premiereOrdinaire;
                 // Snapshot taken before reassigning, so a change can be detected even when the
                 // language is the same.
-                System.ValueTuple<TMPro.TMP_FontAsset, TMPro.TMP_FontAsset, TMPro.TMP_FontAsset> avant =
-                    (Titre, Texte, Gras);
+                var avant = (Titre, Texte, Gras);
                 // Chain: Noto regular, then LiberationSans, then the TMP default. All three can be
                 // null, which leaves Vivantes false.
                 Texte = regular ?? Nommee("LiberationSans SDF", toutes) ?? defaut;

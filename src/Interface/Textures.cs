@@ -68,7 +68,6 @@ internal static partial class Textures
         charge = true;
         essais = 1;
         prochainEssai = Time.realtimeSinceStartupAsDouble + 3;
-        var nb = 0;
         // The first load also searches by name alone.
         try { Installer(Chercher(Fiches.Select(f => f.Alias).ToList(), true)); }
         catch (Exception e)
@@ -82,7 +81,7 @@ internal static partial class Textures
             if (!sprites.ContainsKey(f.Alias))
                 InstallerSecours(f);
 
-        nb = Fiches.Length - manquantes.Count;
+        var nb = Fiches.Length - manquantes.Count;
         Plugin.Log_.LogInfo(
             $"Textures du jeu : {nb}/{Fiches.Length} relues en mémoire" +
             (manquantes.Count == 0 ? "." :
@@ -112,8 +111,7 @@ internal static partial class Textures
             var avant = manquantes.Count;
             // essais was already incremented, so the name-only pass runs on attempts 2 and 3, the
             // first load being attempt 1.
-            var nb = Chercher(manquantes.ToList(), essais <= 3);
-            Installer(nb);
+            Installer(Chercher(manquantes.ToList(), essais <= 3));
             if (manquantes.Count < avant)
                 Plugin.Log_.LogInfo(
                     $"Textures du jeu : {avant - manquantes.Count} retrouvée(s) en mémoire, {manquantes.Count} encore en dessin de secours.");
@@ -264,7 +262,7 @@ internal static partial class Textures
             // Une copie plus courte que le rectangle est refusée.
             if (px == null || px.Length < l * h)
                 throw new InvalidOperationException("copie incomplète");
-            var p = new Pixels(l, h, null);
+            var p = new Pixels(l, h);
             for (int j = 0; j < h; j++)
             {
                 // GetPixels32 returns rows from bottom to top, and Pixels is filled top to bottom.

@@ -198,14 +198,12 @@ namespace Exil.Jeu
 
         private static bool JouerJeu(int i)
         {
-            var m = manager;
-            if (m == null)
+            if (manager == null)
             {
                 return false;
             }
 
-            FMOD.Studio.EventInstance inst = default;
-            if (!m.TryCreateInstance(guids[i], out inst) || inst.handle == IntPtr.Zero)
+            if (!manager.TryCreateInstance(guids[i], out var inst) || inst.handle == IntPtr.Zero)
             {
                 // A GUID that cannot be instantiated is dropped for the session without counting
                 // an error. Later calls go straight to the generated sound.
@@ -250,14 +248,12 @@ namespace Exil.Jeu
                 }
             }
 
-            var g = groupe;
-            var c = coeur;
             // The volume is set on the shared group before each play. It therefore also applies to
             // generated sounds still playing.
-            g.setVolume(0.85f * gain);
+            groupe.setVolume(0.85f * gain);
 
             var ch = default(FMOD.Channel);
-            var r = c.playSound(sons[i], g, false, ref ch);
+            var r = coeur.playSound(sons[i], groupe, false, ref ch);
             if (r != FMOD.RESULT.OK)
             {
                 Erreur("playSound " + (SonMenu)i, r.ToString());
@@ -273,7 +269,7 @@ namespace Exil.Jeu
 
         /// <summary>L'équivalent chez le jeu de chaque <see cref="SonMenu"/>, dans l'ordre de
         /// l'énumération.</summary>
-        private static readonly ProjectM.UISoundType[] equivalents =
+        private static readonly UISoundType[] equivalents =
         {
             UISoundType.Pre_Create,
             UISoundType.Create,
@@ -288,10 +284,10 @@ namespace Exil.Jeu
             UISoundType.Scriptable_Map_Zoom_In,
         };
 
-        private static readonly FMOD.GUID[] guids = new FMOD.GUID[Enum.GetValues(typeof(SonMenu)).Length];
-        private static readonly bool[] guidsOk = new bool[Enum.GetValues(typeof(SonMenu)).Length];
-        private static readonly FMOD.Sound[] sons = new FMOD.Sound[Enum.GetValues(typeof(SonMenu)).Length];
-        private static readonly bool[] sonsOk = new bool[Enum.GetValues(typeof(SonMenu)).Length];
+        private static readonly FMOD.GUID[] guids = new FMOD.GUID[N];
+        private static readonly bool[] guidsOk = new bool[N];
+        private static readonly FMOD.Sound[] sons = new FMOD.Sound[N];
+        private static readonly bool[] sonsOk = new bool[N];
 
         /// <summary>La voie retenue pour les sons du menu.</summary>
         public static string Voie { get; private set; } = "pas encore préparée";
