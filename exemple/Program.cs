@@ -44,8 +44,8 @@ while ((ligne = Console.ReadLine()) != null)
             case "tenir": Hote.Tenir(reste); break;
             case "lacher": Hote.Lacher(reste); break;
             case "donner":
-                var reste2 = Hote.Donner(int.Parse(n[0]), int.Parse(n[1]));
-                if (reste2 > 0) Console.WriteLine($"(inventaire plein : {reste2} non donné(s))");
+                var nonDonnes = Hote.Donner(int.Parse(n[0]), int.Parse(n[1]));
+                if (nonDonnes > 0) Console.WriteLine($"(inventaire plein : {nonDonnes} non donné(s))");
                 break;
             case "inventaire":
                 var cases = Hote.Inventaire();

@@ -29,7 +29,7 @@ public class EmpreintesTests
     public void HexaCalculEtDistance()
     {
         var e = DepuisHex(Fenetre);
-        Assert.Equal(64, e!.Length);
+        Assert.Equal(64, e.Length);
         Assert.Equal(new byte[] { 9, 9, 11, 0xd3 }, e[..4]);
         Assert.Null(DepuisHex(Fenetre[..126]));
         Assert.Null(DepuisHex(Fenetre[..127] + "g"));

@@ -21,7 +21,7 @@ public class LangueTests
         "delai_immediat\t\t\tInstant\tImmédiat\t\n" +
         "delai_secondes\t\t\t{0} s\t{0} s\t\n";
 
-    private static void Langue_(string code)
+    private static void Choisir(string code)
     {
         Langue.Charger(Table.Replace("\n", "\r\n"));
         Langue.Choisir(code);
@@ -30,9 +30,9 @@ public class LangueTests
     [Fact]
     public void LesColonnesSuiventLEnTete()
     {
-        Langue_("ru");
+        Choisir("ru");
         Assert.Equal("Привет", Langue.T("bonjour"));
-        Langue_("fr");
+        Choisir("fr");
         Assert.Equal("Bonjour", Langue.T("bonjour"));
         Assert.Equal("un\ndeux", Langue.T("ligne"));
         Assert.Equal(9, Langue.Cles);
@@ -41,7 +41,7 @@ public class LangueTests
     [Fact]
     public void RetombeSurLAnglaisPuisLeFrancaisPuisLaCle()
     {
-        Langue_("de");
+        Choisir("de");
         Assert.Equal("Hello", Langue.T("bonjour"));
         Assert.Equal("Français seul", Langue.T("seul_fr"));
         Assert.Equal("absente", Langue.T("absente"));
@@ -69,37 +69,37 @@ public class LangueTests
     [InlineData("pl", 13, "13 przedmiotów")]
     public void FormesDuPluriel(string code, long n, string attendu)
     {
-        Langue_(code);
+        Choisir(code);
         Assert.Equal(attendu, Langue.P("n_objets", n));
     }
 
     [Fact]
     public void MilliersEtDecimales()
     {
-        Langue_("en");
+        Choisir("en");
         Assert.Equal("12,840", Langue.Nombre(12840));
         Assert.Equal("123,456", Langue.Nombre(123456));
         Assert.Equal("-1,234,567", Langue.Nombre(-1234567));
         Assert.Equal("3.14", Langue.Decimal(3.14159, 2));
-        Langue_("fr");
+        Choisir("fr");
         Assert.Equal("12 840", Langue.Nombre(12840));
         Assert.Equal("999", Langue.Nombre(999));
         Assert.Equal("3,14", Langue.Decimal(3.14159, 2));
-        Langue_("de");
+        Choisir("de");
         Assert.Equal("12.840", Langue.Nombre(12840));
     }
 
     [Fact]
     public void TextesPassentParLaLangue()
     {
-        Langue_("fr");
+        Choisir("fr");
         Assert.Equal("Tout", Textes.NomOnglet(Onglet.Tout));
         Assert.Equal("Liste noire", Textes.NomOnglet(Onglet.ListeNoire));
         Assert.Equal("onglet_divers", Textes.NomOnglet(Onglet.Divers));
         Assert.Equal("Joyaux", Textes.NomCategorie(Categorie.Joyaux));
         Assert.Equal("Immédiat", Textes.Delai(0f));
         Assert.Equal("1,5 s", Textes.Delai(1.5f));
-        Langue_("en");
+        Choisir("en");
         Assert.Equal("2.0 s", Textes.Delai(2f));
     }
 }

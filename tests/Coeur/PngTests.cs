@@ -90,8 +90,7 @@ public class PngTests
         Assert.Throws<InvalidDataException>(() => Png.Lire(Fabriquer(2, 2, 4, px, new[] { 0 }, profondeur: 16)));
         Assert.Throws<InvalidDataException>(() => Png.Lire(Fabriquer(2, 2, 4, px, new[] { 0 }, entrelace: 1)));
         Assert.Throws<InvalidDataException>(() => Png.Lire(Fabriquer(2, 2, 4, px, new[] { 5 })));
-        var tronque = Fabriquer(2, 2, 4, px, new[] { 0 });
-        Assert.Throws<InvalidDataException>(() => Png.Lire(tronque[..40]));
+        Assert.Throws<InvalidDataException>(() => Png.Lire(Fabriquer(2, 2, 4, px, new[] { 0 })[..40]));
         // Un IHDR qui annonce plus de lignes que les données n'en portent.
         var court = Fabriquer(2, 2, 4, px, new[] { 0 });
         court[8 + 8 + 7] = 9;

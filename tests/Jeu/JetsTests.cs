@@ -65,9 +65,9 @@ public sealed partial class PartieTests
         Hote.Donner(Chardon, 900);                  // cases 0 à 8
         Partie.Jouer(1);
         var cases = Hote.Inventaire();
-        Assert.All(cases.Take(8), c => Assert.Equal(100, c.Quantite));
-        Assert.Equal(0, cases[8].Quantite);
-        Assert.Contains((Chardon, 100, 8), Hote.AuSol);
+        Assert.All(cases.Take(Inventaire.Barre), c => Assert.Equal(100, c.Quantite));
+        Assert.Equal(0, cases[Inventaire.Barre].Quantite);
+        Assert.Contains((Chardon, 100, Inventaire.Barre), Hote.AuSol);
     });
 
     [Fact]

@@ -107,7 +107,7 @@ public sealed class ParRang : ITestCaseOrderer
             .ThenBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
 }
 
-/// <summary>Les travaux du joueur, joués dans la partie du processus, un test par travail.</summary>
+/// <summary>Ce que fait le joueur, joué dans la partie du processus.</summary>
 [Collection("Partie")]
 [TestCaseOrderer("Exil.Tests.Jeu.ParRang", "Exil.Tests")]
 public sealed partial class PartieTests
