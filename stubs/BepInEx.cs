@@ -154,8 +154,8 @@ namespace BepInEx.Configuration
         }
 
         public ConfigFile ConfigFile { get; }
-        public string Section { get; }
-        public string Key { get; }
+        internal string Section { get; }
+        internal string Key { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
         public ConfigDescription Description { get; }
@@ -167,8 +167,7 @@ namespace BepInEx.Configuration
         /// <summary>Relit une valeur du fichier ; illisible, elle laisse la valeur par défaut.</summary>
         public void SetSerializedValue(string value)
         {
-            var v = ConfigFile.Lire(value, SettingType);
-            BoxedValue = v ?? DefaultValue;
+            BoxedValue = ConfigFile.Lire(value, SettingType) ?? DefaultValue;
         }
     }
 
@@ -206,8 +205,6 @@ namespace BepInEx.Configuration
         /// <summary>Valeurs lues dans le fichier pour des clés pas encore liées : (section, clé) → texte.</summary>
         private readonly Dictionary<(string, string), string> orphelines = new Dictionary<(string, string), string>();
         private readonly BepInPlugin proprietaire;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {

@@ -16,7 +16,6 @@ namespace Unity.Collections
 
         public NativeArray(T[] valeurs, Allocator allocator) { this.valeurs = valeurs; }
 
-        public bool IsCreated => valeurs != null;
         public int Length => valeurs.Length;
         public T this[int i] { get => valeurs[i]; set => valeurs[i] = value; }
         public void Dispose() => valeurs = null;
@@ -47,10 +46,9 @@ namespace Unity.Entities
 
     public struct ComponentType
     {
-        public Type Type;
+        internal Type Type;
 
         public static ComponentType ReadOnly<T>() => new ComponentType { Type = typeof(T) };
-        public static ComponentType ReadWrite<T>() => new ComponentType { Type = typeof(T) };
     }
 
     /// <summary>Les éléments d'un tampon attaché à une entité (la liste même du magasin).</summary>
@@ -60,11 +58,9 @@ namespace Unity.Entities
 
         internal DynamicBuffer(List<T> elements) { this.elements = elements; }
 
-        public bool IsCreated => elements != null;
         public int Length => elements.Count;
         public T this[int i] { get => elements[i]; set => elements[i] = value; }
         public int Add(T element) { elements.Add(element); return elements.Count - 1; }
-        public void Clear() => elements.Clear();
     }
 
     /// <summary>Les entités qui portent tous les types demandés, relues à chaque appel.</summary>
@@ -76,8 +72,6 @@ namespace Unity.Entities
         internal EntityQuery(EntityManager em, Type[] types) { this.em = em; this.types = types; }
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => new NativeArray<Entity>(em.Avec(types), allocator);
-        public int CalculateEntityCount() => em.Avec(types).Length;
-        public bool IsEmpty => CalculateEntityCount() == 0;
     }
 
     /// <summary>Le magasin d'un monde : chaque entité vivante et ses composants, par type. Un
@@ -97,7 +91,7 @@ namespace Unity.Entities
         internal static EntityManager Nouveau() => new EntityManager(new Magasin());
         internal void Vider() => m.Entites.Clear();
 
-        private Dictionary<Type, object> De(Entity e) =>
+        private Dictionary<Type, object> ComposantsDe(Entity e) =>
             m.Entites.TryGetValue(e, out var c) ? c : throw new ArgumentException($"{e} n'existe pas.");
 
         public Entity CreateEntity(params ComponentType[] types)
@@ -112,21 +106,13 @@ namespace Unity.Entities
         public void DestroyEntity(Entity e) => m.Entites.Remove(e);
         public bool Exists(Entity e) => m.Entites.ContainsKey(e);
         public bool HasComponent<T>(Entity e) => m.Entites.TryGetValue(e, out var c) && c.ContainsKey(typeof(T));
-        public bool HasBuffer<T>(Entity e) where T : struct => HasComponent<T>(e);
 
         public T GetComponentData<T>(Entity e) where T : struct =>
-            De(e).TryGetValue(typeof(T), out var v) ? (T)v : throw new ArgumentException($"{e} n'a pas de {typeof(T).Name}.");
-
-        public void SetComponentData<T>(Entity e, T valeur) where T : struct
-        {
-            var c = De(e);
-            if (!c.ContainsKey(typeof(T))) throw new ArgumentException($"{e} n'a pas de {typeof(T).Name}.");
-            c[typeof(T)] = valeur;
-        }
+            ComposantsDe(e).TryGetValue(typeof(T), out var v) ? (T)v : throw new ArgumentException($"{e} n'a pas de {typeof(T).Name}.");
 
         public bool AddComponentData<T>(Entity e, T valeur) where T : struct
         {
-            var c = De(e);
+            var c = ComposantsDe(e);
             var neuf = !c.ContainsKey(typeof(T));
             c[typeof(T)] = valeur;
             return neuf;
@@ -135,12 +121,12 @@ namespace Unity.Entities
         public DynamicBuffer<T> AddBuffer<T>(Entity e) where T : struct
         {
             var l = new List<T>();
-            De(e)[typeof(T)] = l;
+            ComposantsDe(e)[typeof(T)] = l;
             return new DynamicBuffer<T>(l);
         }
 
         public DynamicBuffer<T> GetBuffer<T>(Entity e, bool isReadOnly = false) where T : struct =>
-            De(e).TryGetValue(typeof(T), out var v) && v is List<T> l ? new DynamicBuffer<T>(l) : throw new ArgumentException($"{e} n'a pas de tampon {typeof(T).Name}.");
+            ComposantsDe(e).TryGetValue(typeof(T), out var v) && v is List<T> l ? new DynamicBuffer<T>(l) : throw new ArgumentException($"{e} n'a pas de tampon {typeof(T).Name}.");
 
         public EntityQuery CreateEntityQuery(params ComponentType[] types) => new EntityQuery(this, types.Select(t => t.Type).ToArray());
 

@@ -44,7 +44,6 @@ namespace FMOD
     public struct Channel
     {
         public IntPtr handle;
-        public bool hasHandle() => handle != IntPtr.Zero;
     }
 
     public struct ChannelGroup
@@ -117,7 +116,6 @@ namespace FMOD.Studio
         internal static readonly Dictionary<IntPtr, float> volumes = new Dictionary<IntPtr, float>();
 
         public IntPtr handle;
-        public bool hasHandle() => handle != IntPtr.Zero;
         public bool isValid() => volumes.ContainsKey(handle);
 
         public RESULT getVolume(out float volume) =>
@@ -137,8 +135,6 @@ namespace FMOD.Studio
         internal static readonly Dictionary<IntPtr, string> chemins = new Dictionary<IntPtr, string>();
 
         public IntPtr handle;
-        public bool hasHandle() => handle != IntPtr.Zero;
-        public bool isValid() => chemins.ContainsKey(handle);
 
         public RESULT start()
         {
@@ -160,7 +156,6 @@ namespace FMOD.Studio
         private static int instances;
 
         public IntPtr handle;
-        public bool hasHandle() => handle != IntPtr.Zero;
         public bool isValid() => handle != IntPtr.Zero && handle == valide;
 
         public RESULT getCoreSystem(out FMOD.System coreSystem)
@@ -178,7 +173,7 @@ namespace FMOD.Studio
         }
 
         /// <summary>Une instance de l'événement (le chemin de recherche du StudioManager du jeu).</summary>
-        internal RESULT creerInstance(GUID id, out EventInstance instance)
+        internal RESULT CreerInstance(GUID id, out EventInstance instance)
         {
             instance = default;
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;

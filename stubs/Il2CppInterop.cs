@@ -32,7 +32,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         private readonly T[] valeurs;
 
         public Il2CppStructArray(T[] valeurs) { this.valeurs = valeurs; }
-        public Il2CppStructArray(long taille) { valeurs = new T[taille]; }
 
         public int Length => valeurs.Length;
         public T this[int i] { get => valeurs[i]; set => valeurs[i] = value; }

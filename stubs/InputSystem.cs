@@ -49,15 +49,13 @@ namespace UnityEngine.InputSystem
 
         internal void Taper(char c) => onTextInput?.Invoke(c);
 
-        internal IEnumerable<KeyControl> Touches => touches.Values;
-
         /// <summary>Le nom imprimé sur la touche, disposition américaine.</summary>
         private static string Legende(Key k)
         {
             const string symboles = " \n\t`';,./\\[]-=";
             if (k >= Key.Space && k <= Key.Equals) return k == Key.Space ? "Space" : k == Key.Enter ? "Enter" : k == Key.Tab ? "Tab" : symboles[(int)k - 1].ToString();
             if (k >= Key.A && k <= Key.Z) return k.ToString();
-            if (k >= Key.Digit1 && k <= Key.Digit0) return k == Key.Digit0 ? "0" : ((int)(k - Key.Digit1) + 1).ToString();
+            if (k >= Key.Digit1 && k <= Key.Digit0) return k == Key.Digit0 ? "0" : (k - Key.Digit1 + 1).ToString();
             return k.ToString();
         }
     }
@@ -80,14 +78,10 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        public InputBinding(string path, string name = null) : this() { this.path = path; this.name = name; }
+        public InputBinding(string path) : this() { this.path = path; }
 
-        public string name { get; set; }
         public string path { get; set; }
-        public string overridePath { get; set; }
-        public string effectivePath => overridePath ?? path;
-        public bool isComposite { get; set; }
-        public bool isPartOfComposite { get; set; }
+        public string effectivePath => path;
     }
 
     public sealed class InputAction
@@ -101,9 +95,7 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public InputActionMap actionMap { get; internal set; }
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(liaisons.ToArray());
-        public bool enabled => actionMap != null && actionMap.enabled;
     }
 
     public sealed class InputActionMap
@@ -119,7 +111,7 @@ namespace UnityEngine.InputSystem
 
         public InputAction AddAction(string name, string binding = null)
         {
-            var a = new InputAction(name, binding) { actionMap = this };
+            var a = new InputAction(name, binding);
             liste.Add(a);
             return a;
         }
@@ -146,7 +138,6 @@ namespace UnityEngine.InputSystem
         }
 
         public void Enable() { foreach (var c in cartes) c.Enable(); }
-        public void Disable() { foreach (var c in cartes) c.Disable(); }
     }
 }
 
@@ -163,36 +154,33 @@ namespace UnityEngine.InputSystem.Controls
     /// <summary>Un bouton : tenu, enfoncé ou relâché à cette image.</summary>
     public class ButtonControl : InputControl
     {
-        private int imageAppui = -1, imageRelache = -1;
+        private int imageAppui = -1;
 
         public ButtonControl(string name, string displayName) : base(name, displayName) { }
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => imageAppui == Time.frameCount;
-        public bool wasReleasedThisFrame => imageRelache == Time.frameCount;
 
         /// <summary>Change l'état à l'image courante (stand-in only).</summary>
         internal void Poser(bool enfonce)
         {
             if (enfonce == isPressed) return;
             isPressed = enfonce;
-            if (enfonce) imageAppui = Time.frameCount; else imageRelache = Time.frameCount;
+            if (enfonce) imageAppui = Time.frameCount;
         }
     }
 
     public sealed class KeyControl : ButtonControl
     {
-        public KeyControl(Key key, string displayName) : base(NomControle(key), displayName) { keyCode = key; }
+        public KeyControl(Key key, string displayName) : base(NomControle(key), displayName) { }
 
         /// <summary>Le nom du contrôle dans un chemin « &lt;Keyboard&gt;/… » : « 1 », « tab », « leftCtrl ».</summary>
         private static string NomControle(Key k)
         {
-            if (k >= Key.Digit1 && k <= Key.Digit0) return k == Key.Digit0 ? "0" : ((int)(k - Key.Digit1) + 1).ToString();
+            if (k >= Key.Digit1 && k <= Key.Digit0) return k == Key.Digit0 ? "0" : (k - Key.Digit1 + 1).ToString();
             var nom = k == Key.RightAlt ? "RightAlt" : k == Key.LeftMeta ? "LeftMeta" : k == Key.RightMeta ? "RightMeta" : k.ToString();
             return nom.StartsWith("OEM") ? nom : char.ToLowerInvariant(nom[0]) + nom.Substring(1);
         }
-
-        public Key keyCode { get; }
     }
 
     public sealed class Vector2Control : InputControl

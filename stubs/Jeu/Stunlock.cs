@@ -13,9 +13,6 @@ namespace Stunlock.Core
 
         public int GuidHash { get; }
 
-        public static PrefabGUID Empty => default;
-        public bool IsEmpty() => GuidHash == 0;
-
         public bool Equals(PrefabGUID autre) => GuidHash == autre.GuidHash;
         public override bool Equals(object autre) => autre is PrefabGUID p && Equals(p);
         public override int GetHashCode() => GuidHash;
@@ -54,8 +51,6 @@ namespace Stunlock.Localization
         /// <summary>Le texte de la clé ; une clé inconnue rend une chaîne vide.</summary>
         public static string Get(LocalizationKey key, bool isRichText = true) =>
             key.Key != null && textes.TryGetValue(key.Key, out var t) ? t : "";
-
-        public static bool HasKey(LocalizationKey key) => key.Key != null && textes.ContainsKey(key.Key);
     }
 }
 
@@ -78,6 +73,6 @@ namespace Stunlock.Fmod
         public static StudioManager Instance { get; internal set; }
 
         public bool TryCreateInstance(FMOD.GUID guid, out FMOD.Studio.EventInstance instance) =>
-            FMODUnity.RuntimeManager.StudioSystem.creerInstance(guid, out instance) == FMOD.RESULT.OK;
+            FMODUnity.RuntimeManager.StudioSystem.CreerInstance(guid, out instance) == FMOD.RESULT.OK;
     }
 }

@@ -32,7 +32,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             var ctor = typeof(T).GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr) }, null);
-            var c = ctor != null ? (T)ctor.Invoke(new object[] { Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase.NouveauPointeur() })
+            var c = ctor != null ? (T)ctor.Invoke(new object[] { NouveauPointeur() })
                                  : (T)Activator.CreateInstance(typeof(T), true);
             if (c.VeutRectTransform && !(transform is RectTransform)) Attacher(new RectTransform());
             Attacher(c);
@@ -101,8 +101,6 @@ namespace UnityEngine
 
         public Transform parent { get; internal set; }
         public Vector3 localScale { get; set; } = Vector3.one;
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {

@@ -59,8 +59,8 @@ namespace Banc
 
             var entrees = new InputActionAsset { name = "InputActions" };
             var carte = entrees.AddActionMap("Gameplay");
-            foreach (var (action, chemin) in actionsJeu) carte.AddAction(action, chemin);
-            entrees.AddActionMap("UI").AddAction("Fermer", "<Keyboard>/escape");
+            foreach (var (action, chemin) in actionsJeu) carte.AddAction(action, binding: chemin);
+            entrees.AddActionMap("UI").AddAction("Fermer", binding: "<Keyboard>/escape");
             entrees.Enable();
 
             champJeu = new GameObject("ChatInputField").AddComponent<TMP_InputField>();
@@ -69,9 +69,8 @@ namespace Banc
         static partial void AvancerHorloge(float dt)
         {
             Time.frameCount++;
-            Time.deltaTime = Time.unscaledDeltaTime = dt;
+            Time.unscaledDeltaTime = dt;
             Time.realtimeSinceStartupAsDouble += dt;
-            Time.tempsJeu += dt;
         }
 
         static partial void AppliquerEntrees()

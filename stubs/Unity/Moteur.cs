@@ -4,14 +4,9 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float time => (float)tempsJeu;
-        public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble { get; internal set; }
         public static int frameCount { get; internal set; }
-
-        internal static double tempsJeu;
     }
 
     public static class Screen

@@ -34,10 +34,7 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height) : base(width, height) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : base(width, height) { format = textureFormat; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : base(width, height) { format = textureFormat; }
-
-        public TextureFormat format { get; } = TextureFormat.RGBA32;
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : base(width, height) { }
 
         /// <summary>Octets RGBA bruts, ligne du bas d'abord.</summary>
         public void LoadRawTextureData(byte[] data)
@@ -73,8 +70,6 @@ namespace UnityEngine
                 }
         }
 
-        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public void Apply() { }
     }
@@ -87,8 +82,6 @@ namespace UnityEngine
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
             new RenderTexture(width, height, depthBuffer);
-
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
 
         public static void ReleaseTemporary(RenderTexture temp) => Destroy(temp);
     }
@@ -113,25 +106,14 @@ namespace UnityEngine
         private Sprite() { }
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         /// <summary>Bordures de découpe : gauche, bas, droite, haut.</summary>
         public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
-            return new Sprite
-            {
-                texture = texture, rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit, border = border,
-            };
+            return new Sprite { texture = texture, border = border };
         }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
-            Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
