@@ -1017,17 +1017,14 @@ internal static class Menu
          t.Aide.enableWordWrapping = true;
       }
 
-      // The same 966 and 262 as DelaiDepuisSouris and MajPied, from Style.
-      const float DelaiX = Style.CurseurX;
-      const float DelaiL = Style.CurseurL;
       delaiLibelle = F.Txt(fenetre, "delai_libelle", "", Role.Texte, 12f, Style.Texte2, TextAlignmentOptions.Left,
-         DelaiX, Y, DelaiL - 70f, 18f);
+         Style.CurseurX, Y, Style.CurseurL - 70f, 18f);
       delaiValeur = F.Txt(fenetre, "delai_valeur", "", Role.Gras, 13f, Style.Texte, TextAlignmentOptions.Right,
-         DelaiX + DelaiL - 110f, Y, 110f, 18f);
-      delaiPiste = F.Img(fenetre, "delai_piste", S("curseur_piste"), DelaiX - 4f,
-         Y + 26f, DelaiL + 8f, 16f, Color.white, true);
-      delaiRempli = F.Img(fenetre, "delai_rempli", S("curseur_rempli"), DelaiX, Y + 29f, 10f, 10f, Style.C(210, 40, 44, 1f), true);
-      delaiPoignee = F.ImgCentre(fenetre, "delai_poignee", S("curseur_poignee"), DelaiX, Y + 34f,
+         Style.CurseurX + Style.CurseurL - 110f, Y, 110f, 18f);
+      delaiPiste = F.Img(fenetre, "delai_piste", S("curseur_piste"), Style.CurseurX - 4f,
+         Y + 26f, Style.CurseurL + 8f, 16f, Color.white, true);
+      delaiRempli = F.Img(fenetre, "delai_rempli", S("curseur_rempli"), Style.CurseurX, Y + 29f, 10f, 10f, Style.C(210, 40, 44, 1f), true);
+      delaiPoignee = F.ImgCentre(fenetre, "delai_poignee", S("curseur_poignee"), Style.CurseurX, Y + 34f,
          24f, 24f, Color.white);
    }
 
@@ -1408,17 +1405,16 @@ internal static class Menu
          F.Couleur(t2.Libelle, survoleT || cap ? Style.Texte : Style.Texte2);
       }
 
-      const float DelaiX = Style.CurseurX;
       // The handle moves along the same 262 units. A delay of 2.5 s puts it at 966 + 131 = 1097.
       var prop = Math.Clamp(Reglages.Delai / Style.DelaiMax, 0f, 1f);
-      var poigneeX = DelaiX + prop * Style.CurseurL;
+      var poigneeX = Style.CurseurX + prop * Style.CurseurL;
       F.Texte(delaiValeur, Textes.Delai(Reglages.Delai));
       F.Couleur(delaiValeur, Reglages.Delai <= 0.001f ? Style.C(255, 120, 110, 1f) : Style.Texte);
       var surDelai = zone == Zone.Delai || glisserDelai;
       F.Couleur(delaiLibelle, surDelai ? Style.Texte : Style.Texte2);
-      F.Taille(delaiRempli.rectTransform, Math.Max(0.1f, poigneeX - DelaiX), 10f);
+      F.Taille(delaiRempli.rectTransform, Math.Max(0.1f, poigneeX - Style.CurseurX), 10f);
       // A fill shorter than 4 units is hidden instead of drawn as a sliver under the handle.
-      F.Montrer(delaiRempli, poigneeX - DelaiX > 4f);
+      F.Montrer(delaiRempli, poigneeX - Style.CurseurX > 4f);
       // 746 is the slider row's y (712) plus 34, the handle's centre line.
       F.Position(delaiPoignee.rectTransform, poigneeX, 746f);
       var spritePoignee = S(surDelai ? "curseur_poignee_survol" : "curseur_poignee");
